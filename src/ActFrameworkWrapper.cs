@@ -1,6 +1,7 @@
 using Act.Framework;
 using Act.Framework.Lookups;
 using Act.Framework.MutableEntities;
+using Act.SDK.Mapping.Exceptions;
 
 namespace Act.SDK.Mapping
 {

@@ -13,6 +13,12 @@ namespace Act.SDK.Mapping.Converters
     text,
 
     /// <summary>_</summary>
-    html
+    html,
+
+    /// <summary>_</summary>
+    minimal,
+
+    /// <summary>_</summary>
+    full
   }
 }

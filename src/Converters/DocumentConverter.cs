@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using Act.Framework;
 using Act.Shared.Utilities;
 using Act.Framework.Lookups;
-using Act.Framework.SFObjects;
-using Act.Framework.WorkflowRuntime;
 
 namespace Act.SDK.Mapping.Converters
 {
