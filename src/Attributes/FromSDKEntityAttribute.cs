@@ -27,13 +27,14 @@ namespace Act.SDK.Mapping.Attributes
     /// <summary>_</summary>
     public FromSDKEntityAttribute( Type EntityType )
     {
-      // This overload skips the MutableEntity check and leaves MutableEntityManagerProperty null.
+      // This overload and the one with a record type skip the MutableEntity check and leave
+      // MutableEntityManagerProperty null.
       this.MutableEntityType = EntityType;
     }
 
     /// <summary>_</summary>
     public FromSDKEntityAttribute( Type EntityType, RecordType recordType )
-      : this( EntityType, (string)null )
+      : this( EntityType )
     {
       this.RecordType = recordType;
     }
@@ -53,7 +54,7 @@ namespace Act.SDK.Mapping.Attributes
       }
 
       // The name must match a public property on ActFramework whose type is a
-      // MutableEntityManager, so a null name or an unknown name throws FrameworkPropertyNotFound.
+      // MutableEntityManager, so an unknown name throws FrameworkPropertyNotFound.
       this.MutableEntityManagerProperty = typeof( ActFramework ).GetProperty( propertyName );
       if ( this.MutableEntityManagerProperty == null || ! typeof( MutableEntityManager ).IsAssignableFrom( this.MutableEntityManagerProperty.PropertyType ) )
       {
