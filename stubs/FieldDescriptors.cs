@@ -7,8 +7,8 @@ namespace Act.Framework.Histories
 {
     public class HistoryFieldDescriptor : EntityFieldDescriptor
     {
-        public HistoryFieldDescriptor(string name, string columnName, Type propertyType, bool isReadOnly = false)
-            : base(name, columnName, propertyType, isReadOnly, new Attribute[0])
+        public HistoryFieldDescriptor(string name, string columnName, Type propertyType)
+            : base(name, columnName, propertyType, false, new Attribute[0])
         {
         }
     }
@@ -18,8 +18,8 @@ namespace Act.Framework.Notes
 {
     public class NoteFieldDescriptor : EntityFieldDescriptor
     {
-        public NoteFieldDescriptor(string name, string columnName, Type propertyType, bool isReadOnly = false)
-            : base(name, columnName, propertyType, isReadOnly, new Attribute[0])
+        public NoteFieldDescriptor(string name, string columnName, Type propertyType)
+            : base(name, columnName, propertyType, false, new Attribute[0])
         {
         }
     }
@@ -29,8 +29,8 @@ namespace Act.Framework.Opportunities
 {
     public class ProductFieldDescriptor : EntityFieldDescriptor
     {
-        public ProductFieldDescriptor(string name, string columnName, Type propertyType, bool isReadOnly = false)
-            : base(name, columnName, propertyType, isReadOnly, new Attribute[0])
+        public ProductFieldDescriptor(string name, string columnName, Type propertyType)
+            : base(name, columnName, propertyType, false, new Attribute[0])
         {
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Act.Framework;
 using Act.Framework.Contacts;
+using Act.Framework.Lookups;
 using Act.SDK.Mapping.Attributes;
 using Act.SDK.Mapping.Converters;
 using Act.SDK.Mapping.Exceptions;
@@ -57,6 +58,12 @@ namespace Act.SDK.Mapping.Tests
             // The (type, record type) overload keeps both.
             Assert.Equal(RecordType.Company, types[typeof(CompanyInfo)].RecordType);
             Assert.Null(types[typeof(CompanyInfo)].FrameworkCollectionProperty);
+
+            // A type that is not a mutable entity is wrapped as a plain framework entity.
+            var column = types[typeof(ColumnModel)];
+            Assert.Equal(typeof(FrameworkEntity<CriteriaColumn>), column.TypeMappedFrom);
+            Assert.Equal("ColumnName", column.DirectFromEntityProperties.Keys.Single().Name);
+            Assert.Empty(column.DirectToEntityProperties);
         }
 
         [Fact]

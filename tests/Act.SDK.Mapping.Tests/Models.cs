@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Act.Framework;
 using Act.Framework.Contacts;
+using Act.Framework.Lookups;
 using Act.Framework.MutableEntities;
 using Act.SDK.Mapping.Attributes;
 using Act.SDK.Mapping.Converters;
@@ -53,6 +54,12 @@ namespace Act.SDK.Mapping.Tests
             get { return company; }
             set { company = value; NotifyPropertyChanged(m => m.Company); }
         }
+    }
+
+    [FromSDKEntity(typeof(CriteriaColumn))]
+    public class ColumnModel : DeltaBase<ColumnModel>
+    {
+        public string ColumnName { get; set; }
     }
 
     /// <summary>The fields of a contact, as the host hands them to the mapper.</summary>
