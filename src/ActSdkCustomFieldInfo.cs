@@ -38,8 +38,8 @@ namespace Act.SDK.Mapping
                     // On a clash, the text after the last underscore of the column name is
                     // appended. For example, alias "My-Field" becomes "My_Field", and column
                     // "CUST_12" turns it into "My_Field_12". Each further clash appends the suffix
-                    // again.
-                    while (tableAliasNames.Contains(newAlias))
+                    // again. The check ignores case, as aliases are stored in upper case.
+                    while (tableAliasNames.Contains(newAlias, StringComparer.OrdinalIgnoreCase))
                     {
                         string columnName = fieldDescriptor.ColumnName.Substring(fieldDescriptor.ColumnName.LastIndexOf('_') + 1);
                         newAlias = string.Format("{0}_{1}", newAlias, columnName);

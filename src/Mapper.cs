@@ -402,10 +402,12 @@ namespace Act.SDK.Mapping
 
             MapToWithoutCustomFields<TModel, TEntity, TMutableType>(model, entity, @partial, modelErrors);
 
-            // A null dictionary means no custom fields were sent, so validation errors from the
-            // property pass are neither checked nor thrown here.
+            // A null dictionary means no custom fields were sent, so only the validation errors
+            // from the property pass are thrown.
             if (model.CustomFields == null)
             {
+                if (modelErrors.Count > 0)
+                    throw new ModelStateException("Model validation exceptions") { ModelState = modelErrors };
                 return entity;
             }
 
@@ -414,10 +416,10 @@ namespace Act.SDK.Mapping
                 bool isPatchedProperty = true;
                 if (@partial)
                 {
-                    // In a partial update only keys present in the request are written. This key
-                    // match is exact, while the value lookup below uses the lower-cased name,
-                    // which matches how MapFromEntity writes keys.
-                    isPatchedProperty = model.CustomFields.Keys.Contains(field.Name);
+                    // In a partial update only keys present in the request are written. Like the
+                    // value lookup below, this match uses the lower-cased name, which matches how
+                    // MapFromEntity writes keys.
+                    isPatchedProperty = model.CustomFields.Keys.Contains(field.Name.ToLower());
                 }
 
                 if (field.Descriptor.IsReadOnly)

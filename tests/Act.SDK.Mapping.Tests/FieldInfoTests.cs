@@ -32,6 +32,7 @@ namespace Act.SDK.Mapping.Tests
         {
             var aliases = new List<string> { "Shoe_Size" };
             Assert.Equal("SHOE_SIZE_12", new ActSdkCustomFieldInfo(Field("CUST_12", "Shoe Size", true), aliases, 22.0).Name);
+            Assert.Equal("SHOE_SIZE_13", new ActSdkCustomFieldInfo(Field("CUST_13", "shoe size", true), aliases, 22.0).Name);
         }
 
         [Fact]

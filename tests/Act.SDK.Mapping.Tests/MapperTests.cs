@@ -126,6 +126,12 @@ namespace Act.SDK.Mapping.Tests
             Assert.Equal(42, contact.GetFieldValue("CUST_1"));
             Assert.Equal(5, contact.GetFieldValue("CUST_3"));
             Assert.Equal(3, contact.GetFieldValue("CUST_4"));
+
+            // Keys as MapFromEntity writes them, in a plain dictionary.
+            var read = new ContactModel();
+            read.CustomFields["shoe_size"] = 40;
+            Write(ContactFields.Mapper(22.0), read, contact, true);
+            Assert.Equal(40, contact.GetFieldValue("CUST_1"));
         }
 
         [Fact]
@@ -139,6 +145,10 @@ namespace Act.SDK.Mapping.Tests
             Assert.Equal(new[] { "SHOE_SIZE", "Visits" }, error.ModelState.Keys.OrderBy(k => k));
             Assert.Contains("'big'", error.ModelState["SHOE_SIZE"].Errors.Single().ErrorMessage);
             Assert.Contains("'many'", error.ModelState["Visits"].Errors.Single().ErrorMessage);
+
+            model.CustomFields = null;
+            error = Assert.Throws<ModelStateException>(() => Write(ContactFields.Mapper(22.0), model, NewContact(), false));
+            Assert.Equal("Visits", error.ModelState.Keys.Single());
         }
 
         [Fact]
