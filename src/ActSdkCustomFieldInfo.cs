@@ -36,7 +36,7 @@ namespace Act.SDK.Mapping
                 {
                     string newAlias = FieldDescriptorPatch.PatchAlias(fieldDescriptor.Alias);
                     // On a clash, the text after the last underscore of the column name is
-                    // appended. For example, alias "My-Field" becomes "My_Field", and column
+                    // appended. For example, alias "My Field" becomes "My_Field", and column
                     // "CUST_12" turns it into "My_Field_12". Each further clash appends the suffix
                     // again. The check ignores case, as aliases are stored in upper case.
                     while (tableAliasNames.Contains(newAlias, StringComparer.OrdinalIgnoreCase))
