@@ -84,7 +84,7 @@ namespace Act.SDK.Mapping.Converters
     public static bool IsRichText( string content )
     {
       // Leading whitespace is ignored; detection relies only on the ordinal "{\rtf1" header.
-      return content != null && content.TrimStart( new char[ 0 ] ).StartsWith( "{\\rtf1", StringComparison.Ordinal );
+      return content != null && content.TrimStart().StartsWith( "{\\rtf1", StringComparison.Ordinal );
     }
   }
 
@@ -146,8 +146,8 @@ namespace Act.SDK.Mapping.Converters
           {
             // SpecifyKind relabels the value as local time without shifting it, so 14:30 stays
             // 14:30 and gains the machine's offset, e.g. 2020-01-05T14:30:00+01:00.
-            DateTimeOffset crap = (DateTimeOffset)DateTime.SpecifyKind( (DateTime)pair.Value, DateTimeKind.Local );
-            writer.WriteValue( pair.Value != null ? crap.ToString( "yyyy-MM-ddTHH:mm:sszzz" ) : null );
+            DateTimeOffset localTime = DateTime.SpecifyKind( (DateTime)pair.Value, DateTimeKind.Local );
+            writer.WriteValue( pair.Value != null ? localTime.ToString( "yyyy-MM-ddTHH:mm:sszzz" ) : null );
           }
           else if ( pair.Value is Boolean )
           {
