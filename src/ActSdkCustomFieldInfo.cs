@@ -25,9 +25,9 @@ namespace Act.SDK.Mapping
             // Before version 19.2 IsCustom is non-public, so the lookup has to include non-public
             // members; a missing property reads as false.
             if(version < 19.2) {
-                isCustom = Convert.ToBoolean(((object)fieldDescriptor).GetType().GetProperty("IsCustom", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(fieldDescriptor));
+                isCustom = Convert.ToBoolean(fieldDescriptor.GetType().GetProperty("IsCustom", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(fieldDescriptor));
             } else {
-                isCustom = Convert.ToBoolean(((object)fieldDescriptor).GetType().GetProperty("IsCustom")?.GetValue(fieldDescriptor));
+                isCustom = Convert.ToBoolean(fieldDescriptor.GetType().GetProperty("IsCustom")?.GetValue(fieldDescriptor));
             }
 
             if (isCustom && fieldDescriptor.Alias != null)
@@ -47,7 +47,7 @@ namespace Act.SDK.Mapping
 
                     // Alias has no public setter, so the private alias field on the inner column
                     // object is written directly, and the result is stored in upper case.
-                    FieldInfo columnfield = ((object)fieldDescriptor).GetType().GetField("column", BindingFlags.NonPublic | BindingFlags.Instance);
+                    FieldInfo columnfield = fieldDescriptor.GetType().GetField("column", BindingFlags.NonPublic | BindingFlags.Instance);
                     if (columnfield != null)
                     {
                         Object col = columnfield.GetValue(fieldDescriptor);
