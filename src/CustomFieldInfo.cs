@@ -38,8 +38,8 @@ namespace Act.SDK.Mapping
                 // while reading the attributes falls back to the computed default.
                 try
                 {
-                    var dda = FieldDescriptor.Attributes.Cast<Attribute>().FirstOrDefault(a => a.GetType() == typeof (DefaultFieldValueAttribute));
-                    return dda != null && !AcceptsNull ? ((DefaultFieldValueAttribute) dda).DefaultValue : defaultVal;
+                    var defaultAttribute = FieldDescriptor.Attributes.Cast<Attribute>().FirstOrDefault(a => a.GetType() == typeof (DefaultFieldValueAttribute));
+                    return defaultAttribute != null && !AcceptsNull ? ((DefaultFieldValueAttribute) defaultAttribute).DefaultValue : defaultVal;
                 }
                 catch
                 {

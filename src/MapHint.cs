@@ -16,7 +16,7 @@ namespace Act.SDK.Mapping
         protected bool finalized = false;
         public Dictionary<PropertyInfo, PropertyResolver> directToEntityProperties = new Dictionary<PropertyInfo, PropertyResolver>();
         public Dictionary<PropertyInfo, PropertyResolver> directFromEntityProperties = new Dictionary<PropertyInfo, PropertyResolver>();
-        public Dictionary<PropertyInfo, CustomFieldMap> customFieldInfo = new Dictionary<PropertyInfo, CustomFieldMap>();
+        public Dictionary<PropertyInfo, CustomFieldMap> customFieldMaps = new Dictionary<PropertyInfo, CustomFieldMap>();
         public Dictionary<PropertyInfo, MapHint> childProperties = new Dictionary<PropertyInfo, MapHint>();
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Act.SDK.Mapping
         public MapHint(RecordType? recordType, PropertyInfo managerProperty)
         {
             DirectFromEntityProperties = new ReadOnlyDictionary<PropertyInfo, PropertyResolver>(directFromEntityProperties);
-            CustomFieldMaps = new ReadOnlyDictionary<PropertyInfo, CustomFieldMap>(customFieldInfo);
+            CustomFieldMaps = new ReadOnlyDictionary<PropertyInfo, CustomFieldMap>(customFieldMaps);
             DirectToEntityProperties = new ReadOnlyDictionary<PropertyInfo, PropertyResolver>(directToEntityProperties);
             ChildProperties = new ReadOnlyDictionary<PropertyInfo, MapHint>(childProperties);
             TypeMappedFrom = typeof(U);
@@ -70,7 +70,7 @@ namespace Act.SDK.Mapping
         {
             if (!finalized)
             {
-                customFieldInfo.Add(modelProperty, mapInfo);
+                customFieldMaps.Add(modelProperty, mapInfo);
             }
         }
 
