@@ -236,10 +236,10 @@ namespace Act.SDK.Mapping
         public virtual ICustomFieldInfo Get(PropertyInfo navigation, string name)
         {
             // Throws KeyNotFoundException when the navigation property has no child map.
-            var nav_map = ChildMaps[navigation].FieldMap;
+            var navigationMap = ChildMaps[navigation].FieldMap;
 
-            if (nav_map != null && nav_map.ContainsKey(name))
-                return nav_map[name];
+            if (navigationMap != null && navigationMap.ContainsKey(name))
+                return navigationMap[name];
 
             return null;
         }
@@ -248,7 +248,7 @@ namespace Act.SDK.Mapping
         {
             // The property-name map is searched first, then custom fields by display name, both
             // case-insensitive.
-            return (from key in FieldMap.Keys.Select(key => key)
+            return (from key in FieldMap.Keys
                     where string.Compare(key, name, StringComparison.OrdinalIgnoreCase) == 0
                     select key).Select(field => FieldMap[field]).FirstOrDefault()
                         ??
@@ -528,7 +528,7 @@ namespace Act.SDK.Mapping
                 }
                 catch (Exception ex)
                 {
-                    ModelValidationException(field.Key.Name, value, ex, modelErrors);
+                    AddModelValidationError(field.Key.Name, value, ex, modelErrors);
                 }
             }
 
@@ -620,7 +620,7 @@ namespace Act.SDK.Mapping
                 }
                 catch (Exception ex)
                 {
-                    ModelValidationException(property.Key.Name, modelValue, ex, modelErrors);
+                    AddModelValidationError(property.Key.Name, modelValue, ex, modelErrors);
                 }
             }
 
@@ -652,7 +652,7 @@ namespace Act.SDK.Mapping
             return entity;
         }
 
-        private static void ModelValidationException(string fieldName, object modelValue, Exception exception, ModelStateDictionary modelErrors)
+        private static void AddModelValidationError(string fieldName, object modelValue, Exception exception, ModelStateDictionary modelErrors)
         {
             string exceptionMessage = exception.Message.ToLower().Replace("  ", " ");
             var targetInvocationException = exception as TargetInvocationException;
